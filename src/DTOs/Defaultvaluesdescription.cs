@@ -1,0 +1,5 @@
+namespace BriroTia.DTOs;
+
+public class Defaultvaluesdescription
+{
+}
