@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
+using BriroTia;
+using Xunit;
+
+namespace PrintService.Tests;
+
+// Starts the real Server on a free loopback port, in a temp folder that is the current directory,
+// and sends it commands over TCP as a client would.
+public class ServiceTests : IDisposable
+{
+  private readonly string previousDirectory = Directory.GetCurrentDirectory();
+  private readonly string root = Directory.CreateTempSubdirectory().FullName;
+  private readonly StringWriter log = new();
+  private readonly TenantConfig tenant;
+  private readonly Server server;
+  private readonly int port = FreePort();
+
+  public ServiceTests()
+  {
+    Directory.SetCurrentDirectory(root);
+    tenant = new TenantConfig
+    {
+      AuthToken = "token", PrintDirectory = "print", DpdPrintDirectory = "dpd", DpdPrintCustomerId = "C1", ArchiveDirectory = "archive",
+    };
+    Directory.CreateDirectory("print");
+    Directory.CreateDirectory("dpd");
+    Config.Instance = new Config { ListenPort = port, TenantConfig = new List<TenantConfig> { tenant } };
+    Console.SetOut(TextWriter.Synchronized(log));
+    server = new Server(port);
+    server.Start();
+  }
+
+  public void Dispose()
+  {
+    server.Stop();
+    Directory.SetCurrentDirectory(previousDirectory);
+    Directory.Delete(root, true);
+  }
+
+  private static int FreePort()
+  {
+    var listener = new TcpListener(IPAddress.Loopback, 0);
+    listener.Start();
+    var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+    listener.Stop();
+    return port;
+  }
+
+  // Sends one command, shuts down the sending side and waits until the service closes the connection.
+  private void Send(string token, string method, params string[] parameters)
+  {
+    using var client = new TcpClient("127.0.0.1", port);
+    var stream = client.GetStream();
+    stream.Write(JsonSerializer.SerializeToUtf8Bytes(new { AuthToken = token, Method = method, Parameters = parameters }));
+    client.Client.Shutdown(SocketShutdown.Send);
+    Assert.Equal(0, stream.Read(new byte[1]));
+  }
+
+  private static string[] Files(string folder) => Directory.Exists(folder) ? Directory.GetFiles(folder, "*", SearchOption.AllDirectories) : [];
+
+  [Fact]
+  public void UnknownTokenOrMethodWritesNothingAndLogsError()
+  {
+    Send("wrong", "CoresuitePrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42", "hello");
+    Send("token", "Nothing", "DELIVERY");
+
+    Assert.Contains("Invalid auth token.", log.ToString());
+    Assert.Contains("Method Nothing not found.", log.ToString());
+    Assert.Empty(Files("."));
+  }
+}
