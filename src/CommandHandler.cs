@@ -20,7 +20,7 @@ internal class CommandHandler
     var id = Guid.NewGuid().ToString();
     var printFileName = type + "-" + docEntry + "-" + id + ".xml";
     CheckFileName(printFileName);
-    var printPath = config.PrintDirectory + "\\" + printFileName;
+    var printPath = System.IO.Path.Combine(config.PrintDirectory, printFileName);
     Log.Info("Writing " + type + " print command to: " + printPath);
     string? finalFreeText = null;
 
@@ -85,7 +85,7 @@ internal class CommandHandler
     var id = Guid.NewGuid().ToString();
     var printFileName = sscc + "-" + id + ".txt";
     CheckFileName(printFileName);
-    var printPath = config.DpdPrintDirectory + "\\" + printFileName;
+    var printPath = System.IO.Path.Combine(config.DpdPrintDirectory, printFileName);
     Log.Info("Writing DPD Print file to: " + printPath);
     var sb = new StringBuilder();
     sb.Append(QuotedString("NP")).Append(';');

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
 using System.Text.Json;
+using System.Xml.Linq;
 using BriroTia;
 using Xunit;
 
@@ -71,6 +73,44 @@ public class ServiceTests : IDisposable
 
     Assert.Contains("Invalid auth token.", log.ToString());
     Assert.Contains("Method Nothing not found.", log.ToString());
+    Assert.Empty(Files("."));
+  }
+
+  [Fact]
+  public void CoresuitePrintWritesXmlJobIntoPrintDirectory()
+  {
+    Send("token", "CoresuitePrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42", "hello");
+    Send("token", "CoresuitePrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "43", "");
+
+    var job = XElement.Load(Assert.Single(Files("print"), f => f.Contains("DELIVERY-42-")));
+    var type = job.Element("type")!;
+    Assert.Equal(["Print", "15", "LAY1"], new[] { "mode", "formtype", "layoutid" }.Select(a => type.Attribute(a)!.Value));
+    string Params(XElement element) => string.Join(";", element.Descendants("param").Select(p => p.Attribute("key")!.Value + "=" + p.Attribute("value")!.Value));
+    Assert.Equal("PrintDef=Printer1;DocEntry=42;FreeText=hello", Params(job));
+    Assert.Equal("PrintDef=Printer1;DocEntry=43", Params(XElement.Load(Assert.Single(Files("print"), f => f.Contains("DELIVERY-43-")))));
+  }
+
+  [Fact]
+  public void DpdFilesHoldQuotedFieldsInDpdPrintDirectory()
+  {
+    Send("token", "WriteDpdPrintFile", "Jo \"Q\" \\ Ltd", "Main St 1", "DE", "12345", "Berlin", "0034001", "2.5", "ORD7", "DEL9");
+    Send("token", "WriteDeliSprintFile", "Ann", "Side St 2", "AT", "1010", "Wien", "0034002", "1", "ORD8");
+
+    Assert.Equal(""""
+      "NP";"Jo \"Q\" \\ Ltd";"Main St 1";"DE";"12345";"Berlin";"1";"0034001";"2.5";"ORD7";"DEL9";"C1"
+      """",
+        File.ReadAllText(Assert.Single(Files("dpd"), f => Path.GetFileName(f).StartsWith("0034001-"))));
+    Assert.Equal(""""
+      "NP";"Ann";"Side St 2";"AT";"1010";"Wien";"1";"0034002";"1";"ORD8";"";"C1"
+      """",
+        File.ReadAllText(Assert.Single(Files("dpd"), f => Path.GetFileName(f).StartsWith("0034002-"))));
+  }
+
+  [Fact]
+  public void SsccWithSlashWritesNoFile()
+  {
+    Send("token", "WriteDpdPrintFile", "Ann", "Side St 2", "AT", "1010", "Wien", "../0034", "1", "ORD8", "DEL9");
+
     Assert.Empty(Files("."));
   }
 }
