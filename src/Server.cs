@@ -43,6 +43,10 @@ internal class Server
     {
       return;
     }
+    catch (Exception) when (listener == null) // stopped before the loop came back to accept
+    {
+      return;
+    }
   }
 
   private void HandleClient(TcpClient client)
