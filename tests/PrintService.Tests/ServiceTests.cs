@@ -4,14 +4,16 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Linq;
+using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
 using BriroTia;
+using ServiceLayer;
 using Xunit;
 
 namespace PrintService.Tests;
 
-// Starts the real Server on a free loopback port, in a temp folder that is the current directory,
+// Starts the real Server on a free loopback port (the SAP gateway stand-in on another where a test starts it), in a temp folder that is the current directory,
 // and sends it commands over TCP as a client would.
 public class ServiceTests : IDisposable
 {
@@ -21,6 +23,7 @@ public class ServiceTests : IDisposable
   private readonly TenantConfig tenant;
   private readonly Server server;
   private readonly int port = FreePort();
+  private readonly int gatewayPort = FreePort();
 
   public ServiceTests()
   {
@@ -28,6 +31,7 @@ public class ServiceTests : IDisposable
     tenant = new TenantConfig
     {
       AuthToken = "token", PrintDirectory = "print", DpdPrintDirectory = "dpd", DpdPrintCustomerId = "C1", ArchiveDirectory = "archive",
+      CompanyDB = "DB", SAPUserName = "user", SAPPassword = "secret", SAPApiGatewayURL = "http://localhost", SAPApiGatewayPort = gatewayPort.ToString()
     };
     Directory.CreateDirectory("print");
     Directory.CreateDirectory("dpd");
@@ -112,5 +116,30 @@ public class ServiceTests : IDisposable
     Send("token", "WriteDpdPrintFile", "Ann", "Side St 2", "AT", "1010", "Wien", "../0034", "1", "ORD8", "DEL9");
 
     Assert.Empty(Files("."));
+  }
+
+  [Fact]
+  public void CrystalPrintArchivesAndPrintsPdf()
+  {
+    using var gateway = Gateway.Start(gatewayPort, "DB", "user", "secret");
+    Send("token", "CrystalPrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42", "hello");
+
+    var pdf = Assert.Single(Files(Path.Combine("archive", "PDFs", "LAY1")));
+    var text = File.ReadAllText(pdf, Encoding.Latin1);
+    Assert.Contains("(DocKey@ 42)", text);
+    Assert.Contains("(FreeText@ hello)", text);
+    Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine("printers", "Printer1", Path.GetFileName(pdf))));
+  }
+
+  [Fact]
+  public void CrystalPrintWithoutFreeTextOrWithWrongPasswordArchivesNoPdf()
+  {
+    using var gateway = Gateway.Start(gatewayPort, "DB", "user", "secret");
+    Send("token", "CrystalPrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42");
+    tenant.SAPPassword = "wrong";
+    Send("token", "CrystalPrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42", "hello");
+
+    Assert.Empty(Files("archive"));
+    Assert.Empty(Files("printers"));
   }
 }
