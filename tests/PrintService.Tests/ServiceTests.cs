@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
@@ -13,8 +13,8 @@ using Xunit;
 
 namespace PrintService.Tests;
 
-// Starts the real Server on a free loopback port (the SAP gateway stand-in on another where a test starts it), in a temp folder that is the current directory,
-// and sends it commands over TCP as a client would.
+// Starts the real Server on a free loopback port, in a temp folder that is the current directory, and sends
+// it commands over TCP as a client would; the CrystalPrint tests start the SAP gateway stand-in on another port.
 public class ServiceTests : IDisposable
 {
   private readonly string previousDirectory = Directory.GetCurrentDirectory();
