@@ -25,8 +25,9 @@ internal class Server
 
   public void Stop()
   {
-    if (listener != null) listener.Stop();
+    var stopping = listener;
     listener = null;
+    stopping?.Stop();
   }
   private void AcceptLoop()
   {

@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using BriroTia;
 using ServiceLayer;
@@ -123,11 +127,12 @@ public class ServiceTests : IDisposable
   {
     using var gateway = Gateway.Start(gatewayPort, "DB", "user", "secret");
     Send("token", "CrystalPrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42", "hello");
+    Send("token", "CrystalPrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "43", "hello");
 
-    var pdf = Assert.Single(Files(Path.Combine("archive", "PDFs", "LAY1")));
-    var text = File.ReadAllText(pdf, Encoding.Latin1);
-    Assert.Contains("(DocKey@ 42)", text);
-    Assert.Contains("(FreeText@ hello)", text);
+    var pdfs = Files(Path.Combine("archive", "PDFs", "LAY1"));
+    var pdf = Assert.Single(pdfs, f => File.ReadAllText(f, Encoding.Latin1).Contains("(DocKey@ 42)"));
+    Assert.Single(pdfs, f => File.ReadAllText(f, Encoding.Latin1).Contains("(DocKey@ 43)"));
+    Assert.Contains("(FreeText@ hello)", File.ReadAllText(pdf, Encoding.Latin1));
     Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine("printers", "Printer1", Path.GetFileName(pdf))));
   }
 
@@ -141,5 +146,34 @@ public class ServiceTests : IDisposable
 
     Assert.Empty(Files("archive"));
     Assert.Empty(Files("printers"));
+  }
+
+  [Fact]
+  public async Task CrystalPrintSendsNoRequestToGatewayWithUntrustedCertificate()
+  {
+    using var key = RSA.Create();
+    using var certificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+      .CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
+    var gateway = TcpListener.Create(gatewayPort);
+    gateway.Start();
+    var received = Task.Run(() =>
+    {
+      using var connection = gateway.AcceptTcpClient();
+      using var tls = new SslStream(connection.GetStream());
+      try
+      {
+        tls.AuthenticateAsServer(certificate);
+        return new StreamReader(tls).ReadLine();
+      }
+      catch (Exception) // the service refused the handshake
+      {
+        return null;
+      }
+    });
+    tenant.SAPApiGatewayURL = "https://localhost";
+    Send("token", "CrystalPrint", "DELIVERY", "Print", "15", "LAY1", "Printer1", "42", "hello");
+    gateway.Stop();
+
+    Assert.Null(await received);
   }
 }

@@ -19,7 +19,6 @@ class WebApiRequest
   {
     ClientCertificateOptions = ClientCertificateOption.Manual,
     UseCookies = false,
-    ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator //Ignoring Insecure conenciton fro Self-Host
   };
 
   private readonly string companyDB;
@@ -58,6 +57,7 @@ class WebApiRequest
         mimeTypeJson);
 
     var response = await httpClient.PostAsync("login", httpContent);
+    await ApiLogin(response);
   }
 
   #region ApiLogin
@@ -230,7 +230,7 @@ class WebApiRequest
     }
 
     var now = DateTime.Now;
-    var pdfName = docCode + "_" + now.ToString("yyyy_MM_dd-HH_mm_ss") + ".pdf";
+    var pdfName = docCode + "_" + now.ToString("yyyy_MM_dd-HH_mm_ss") + "_" + Guid.NewGuid() + ".pdf";
     var fullPath = Path.Combine(fullFolderPath, pdfName);
     File.WriteAllBytes(fullPath, bytes);
 

@@ -25,7 +25,7 @@ static class PdfPrint
         "-dPrinted",
         "-dBATCH",
         "-dNOPAUSE",
-        "-dNOSAFER",
+        "-dSAFER",
         "-dNumCopies=1",
         "-sDEVICE=mswinpr2",
         "-sOutputFile=%printer%" + printerName,
