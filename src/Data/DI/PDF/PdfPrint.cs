@@ -7,10 +7,8 @@ namespace BriroTia.Data.DI.PDF;
 
 static class PdfPrint
 {
-  public static void Print(string printDef, string pdfResponse)
+  public static void Print(string printerName, string pdfPath)
   {
-    var pdfPath = pdfResponse;
-    var printerName = printDef;
     var libPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Libs", "gsdll64.dll");
 
     if (Environment.Is64BitProcess == false)
