@@ -20,10 +20,10 @@ internal class ClientHandler
 
     using var jsonStream = new System.IO.MemoryStream();
     var buffer = new byte[tcpClient.ReceiveBufferSize];
-    var index = 0;
-    while ((index = stream.Read(buffer, 0, buffer.Length)) != 0)
+    var bytesRead = 0;
+    while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0)
     {
-      jsonStream.Write(buffer, 0, index);
+      jsonStream.Write(buffer, 0, bytesRead);
     }
 
     var jsonString = Encoding.UTF8.GetString(jsonStream.ToArray());
@@ -49,7 +49,6 @@ internal class ClientHandler
     if (method.Invoke(handler, args) is System.Threading.Tasks.Task task)
     {
       task.Wait();
-      return;
     }
   }
 }
