@@ -115,7 +115,7 @@ class WebApiRequest
     return JsonSerializer.Deserialize<CrystalReport>(content);
   }
 
-  internal async Task<string?> GetPDFData(string docCode, string[] args, PdfStorage pdfPath)
+  internal async Task<string?> GetPDFData(string docCode, string[] args, PdfStorage pdfDir)
   {
     var httpContent = new StringContent(
         JsonSerializer.Serialize(new LoginCredentials()
@@ -144,7 +144,6 @@ class WebApiRequest
           if (cookies.Length == 2 && cookies[0] == "SESSION")
           {
             var sessionId = cookies[1];
-            var requestUri = response.RequestMessage!.RequestUri!;
 
             if (!string.IsNullOrEmpty(sessionId) && !cookieSet)
             {
@@ -210,19 +209,19 @@ class WebApiRequest
     if (!response.IsSuccessStatusCode || responseContent == "Error code name:MissingParameterValues")
     {
       Log.Warning("Error while fetching PDF data: " + responseContent);
-      return null!;
+      return null;
     }
-    Log.Info("PDFpath: " + pdfPath?.ToString());
-    return CreatePDF(responseContent, pdfPath!, docCode, args);
+    Log.Info("PDFpath: " + pdfDir.ToString());
+    return CreatePDF(responseContent, pdfDir, docCode, args);
   }
 
-  private string CreatePDF(string responseContent, PdfStorage pdfPath, string docCode, string[] args)
+  private string CreatePDF(string responseContent, PdfStorage pdfDir, string docCode, string[] args)
   {
     if (docCode == null || docCode.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || docCode == "." || docCode == "..")
       throw new ArgumentException("Invalid document code: " + docCode);
 
     var bytes = Convert.FromBase64String(responseContent);
-    var fullFolderPath = Path.Combine(pdfPath.ToString(), docCode);
+    var fullFolderPath = Path.Combine(pdfDir.ToString(), docCode);
 
     if (!Directory.Exists(fullFolderPath))
     {
