@@ -1,7 +1,4 @@
-using BriroTia.Data.DI.PDF;
 using System.IO;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace BriroTia.Data.DI.PDF;
 
