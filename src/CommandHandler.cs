@@ -101,8 +101,7 @@ internal class CommandHandler
     sb.Append(QuotedString(deliveryDocNum)).Append(';');
     sb.Append(QuotedString(config.DpdPrintCustomerId));
     var content = sb.ToString();
-    Encoding enc = Encoding.GetEncoding("utf-8");
-    System.IO.File.WriteAllText(printPath, content, enc);
+    System.IO.File.WriteAllText(printPath, content, Encoding.UTF8);
     Log.Info("Done writing DPD Print file.");
   }
 
