@@ -11,8 +11,8 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using ApiGateway;
 using BriroTia;
-using ServiceLayer;
 using Xunit;
 
 namespace PrintService.Tests;

@@ -1,7 +1,7 @@
 // Stand-in for the SAP Business One API gateway, which these machines lack. It serves what
 // WebApiRequest.GetPDFData calls: POST /login and POST /rs/v1/ExportPDFData?DocCode=<layout>,
 // answering the latter with the base64 of a one-page PDF that it writes itself.
-// Start: dotnet run --project stubs/ServiceLayer -- <port> <company database> <user name> <password>
+// Start: dotnet run --project stubs/ApiGateway -- <port> <company database> <user name> <password>
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ServiceLayer;
+namespace ApiGateway;
 
 public static class Gateway
 {
